@@ -21,11 +21,8 @@ namespace AppServerClient.ServiceReference {
         [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_DataRequest(string ProviderName, object[] Data);
         
-        /// <summary>
-        /// No known-type attribute is declared here, so an array returned as object depends on the
-        /// contract-level types alone to deserialize.
-        /// </summary>
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmGSRoFWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmGSRoFWCF/AS_GetProviderNamesResponse")]
+        [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmGSRoFWCF/AS_GetParams", ReplyAction="http://kactus/IKNmGSRoFWCF/AS_GetParamsResponse")]

@@ -62,5 +62,20 @@ namespace AppServerClient.Tests
             Assert.Equal(1, proxy.ProgramLogin(new object[] { "ana", "wrong" }, out dataOut, out error));
             Assert.Equal("Wrong user or password", error);
         }
+
+        [Fact]
+        public void AS_GetProviderNames_ReturnsTheProvidersWithRecords()
+        {
+            Login();
+            int errorCount;
+            object ownerData = null;
+            proxy.AS_ApplyUpdates("Names1", new object[] { new object[] { 1 } }, -1, out errorCount, ref ownerData);
+            proxy.AS_ApplyUpdates("Names2", new object[] { new object[] { 2 } }, -1, out errorCount, ref ownerData);
+
+            object[] names = (object[])proxy.AS_GetProviderNames();
+
+            Assert.Contains("Names1", names);
+            Assert.Contains("Names2", names);
+        }
     }
 }
