@@ -34,24 +34,22 @@ namespace AppServerClient.Tests
             host.Abort();
         }
 
-        private void Login()
+        private object Login()
         {
             proxy.Set_Appserver("127.0.0.1", port);
             object dataOut;
             string error;
             Assert.Equal(0, proxy.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
+            return dataOut;
         }
 
         [Fact]
         public void ProgramLogin_AcceptsKnownPairAndRefusesWrongPassword()
         {
-            proxy.Set_Appserver("127.0.0.1", port);
+            Assert.Equal("ana", ((object[])Login())[0]);
+
             object dataOut;
             string error;
-
-            Assert.Equal(0, proxy.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
-            Assert.Equal("ana", ((object[])dataOut)[0]);
-
             Assert.Equal(1, proxy.ProgramLogin(new object[] { "ana", "wrong" }, out dataOut, out error));
             Assert.Equal("Wrong user or password", error);
         }
