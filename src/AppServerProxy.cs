@@ -84,8 +84,9 @@ namespace AppServerClient
         #region IAppServer Members
 
         /// <summary>
-        /// A connection or timeout failure is retried once after a reconnect. The retry sits
-        /// outside any try, so a second failure reaches the caller as a raw .NET exception.
+        /// A dropped connection is retried once after a reconnect. The retry sits outside any try,
+        /// so a second failure reaches the caller as a raw .NET exception. After a timeout the
+        /// server may already have applied the updates, so they are not sent again.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -110,8 +111,7 @@ namespace AppServerClient
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return resultado == null ? DBNull.Value : resultado;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -552,9 +552,10 @@ namespace AppServerClient
         }
 
         /// <summary>
-        /// SQL runs are retried once after a reconnect, on either a dropped connection or a
-        /// timeout. The input is cast again in each handler because the locals in the try are out
-        /// of scope there. A failure during the retry is not converted into a COMException.
+        /// SQL runs are retried once after a reconnect on a dropped connection. The input is cast
+        /// again in the handler because the locals in the try are out of scope there. A failure
+        /// during the retry is not converted into a COMException. After a timeout the server may
+        /// already have run the statement, so it is not run again.
         /// </summary>
         public Int32 EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -583,11 +584,7 @@ namespace AppServerClient
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] g_pDataIN = (object[])pDataIN;
-                object[] g_pDataOut;
-                int resultado = com.EjecutarSQL(g_pDataIN, out g_pDataOut, out pStError);
-                pDataOUT = g_pDataOut;
-                return resultado;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -599,13 +596,17 @@ namespace AppServerClient
 
         #region Channel Members
         /// <summary>
-        /// The endpoint values are kept for reconnects. Each call builds a new channel and does not
-        /// close the previous one.
+        /// The endpoint values are kept for reconnects. Each call builds a new channel and aborts
+        /// the previous one, which may be faulted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel; 
         }
 

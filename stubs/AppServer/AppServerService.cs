@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;
+using System.Threading;
 using AppServerClient.ServiceReference;
 using KactusDiscovery;
 
@@ -18,6 +19,9 @@ namespace AppServer
 
         /// <summary>"user program" for each ActualizarSalidas call.</summary>
         public static readonly List<string> Exits = new List<string>();
+
+        /// <summary>How long AS_ApplyUpdates and EjecutarSQL wait after their work before they answer.</summary>
+        public static TimeSpan Delay = TimeSpan.Zero;
 
         private class Provider
         {
@@ -64,6 +68,7 @@ namespace AppServer
             {
                 GetProvider(ProviderName).Records.AddRange((object[])Delta);
             }
+            Thread.Sleep(Delay);
             ErrorCount = 0;
             return null;
         }
@@ -182,6 +187,7 @@ namespace AppServer
             }
             pDataOUT = pDataIN;
             pStError = "";
+            Thread.Sleep(Delay);
             return 0;
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -210,11 +211,19 @@ namespace AppServerClient.Tests
             host = AppServerService.Open(port);
         }
 
+        /// <summary>Shortens the timeout of the proxy's current channel.</summary>
+        private void TimeOutAfterOneSecond()
+        {
+            object channel = typeof(AppServerProxy).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
         [Fact]
         public void LostConnection_ReconnectsAndReplaysTheLogin()
         {
             Login();
             int recsOut;
+            int errorCount;
             object parameters = DBNull.Value;
             object ownerData = null;
             object dataOut;
@@ -224,7 +233,22 @@ namespace AppServerClient.Tests
             proxy.AS_GetRecords("Reconnect", -1, out recsOut, 0, "", ref parameters, ref ownerData);
             Assert.Equal(0, recsOut);
 
-            Restart();
+            // The server may have applied a write whose reply came after the timeout, so it is not
+            // sent again; the next call goes over the rebuilt channel.
+            AppServerService.Delay = TimeSpan.FromSeconds(2);
+            try
+            {
+                TimeOutAfterOneSecond();
+                Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("Timeout", new object[] { new object[] { 1 } }, -1, out errorCount, ref ownerData));
+                TimeOutAfterOneSecond();
+                Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "update t", 1 }, out dataOut, out error));
+            }
+            finally
+            {
+                AppServerService.Delay = TimeSpan.Zero;
+            }
+            proxy.AS_GetRecords("Timeout", -1, out recsOut, 0, "", ref parameters, ref ownerData);
+            Assert.Equal(1, recsOut);
             Assert.Equal(0, proxy.EjecutarSQL(new object[] { "select 1", 1 }, out dataOut, out error));
 
             AppServerService.Logins.Remove("ana=secreto");
