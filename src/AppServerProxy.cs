@@ -16,7 +16,7 @@ namespace AppServerClient
     [ComVisible(true)]
     public interface IAppServerProxy
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         Int32 ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
         Int32 Generic(object pDataIN, out object pDataOUT);
@@ -57,8 +57,8 @@ namespace AppServerClient
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public AppServerProxy()
         {
@@ -71,7 +71,7 @@ namespace AppServerClient
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin returning 1 means the login was rejected, so the error text is raised
             // instead of going on with the retry. A second connection failure inside ProgramLogin
             // returns 0, so the retry that follows then hits the channel again.
@@ -599,15 +599,15 @@ namespace AppServerClient
         /// The endpoint values are kept for reconnects. Each call builds a new channel and aborts
         /// the previous one, which may be faulted.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel; 
+            com = new ServiceWrapper<IAppServerWcf>(host, port).Channel; 
         }
 
         void OnChannelFaulted(object sender, EventArgs e)

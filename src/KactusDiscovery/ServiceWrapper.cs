@@ -8,14 +8,14 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel of contract T to the application server at host valueA, port
-    /// valueB.
+    /// Opens a session channel of contract T to the application server at the given host and
+    /// port.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(ServiceEndpoints.Binding(), ServiceEndpoints.Address(valueA, valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(ServiceEndpoints.Binding(), ServiceEndpoints.Address(host, port));
             ServiceEndpoints.ApplyKnownTypes(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
