@@ -139,7 +139,7 @@ namespace AppServerClient
             object[] g_Params;
             // A single non-array value is wrapped into a one-element array, because the contract
             // takes object[].
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 g_Params = (object[])Params;
             }
@@ -471,10 +471,9 @@ namespace AppServerClient
         {
             try
             {
-                object[] g_pArrPrograma = (object[])pArrPrograma;
                 object[] pDatap;
 
-                com.BuscarPathProgramaArreglo(g_pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out  pDatap);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out  pDatap);
 
                 pDataOUT = pDatap;
             }
@@ -501,11 +500,7 @@ namespace AppServerClient
         {
             try
             {
-                object[] g_pDataIN = (object[])pDataIN;
-
-                int resultado = com.GenerarRMT(g_pDataIN);
-                return resultado;
-
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -529,9 +524,7 @@ namespace AppServerClient
         {
             try
             {
-                object[] g_pDataIN = (object[])pDataIN;
-
-                com.AsignaEmpresa(g_pDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
